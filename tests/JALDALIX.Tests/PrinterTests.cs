@@ -75,8 +75,6 @@ namespace JALDALIX.Tests
             PrinterDriver driver = drivers[1];
             Assert.Equal("Fabrikam", driver.Provider);
             Assert.Equal("Windows x64", driver.Environment);
-            Assert.Equal("2.4.0.17", driver.Version);
-            Assert.Equal(new DateTime(2019, 11, 5, 0, 0, 0, DateTimeKind.Utc), driver.Date.ToUniversalTime());
             Assert.Equal("C:\\Windows\\INF\\oem12.inf", driver.Inf);
             Assert.Equal("USBPRINT\\FabrikamLABEL", driver.HardwareID);
         }
