@@ -117,15 +117,13 @@ static WCHAR *str(OUT *o, const char *s)
 
 static int finish(OUT *o, uint32_t *needed, uint32_t *returned, int n)
 {
+    int fits = o->end <= o->cb;
     *needed = o->end;
     if ( returned )
-        *returned = o->end > o->cb ? 0 : n;
-    if ( o->end > o->cb )
-    {
+        *returned = fits ? n : 0;
+    if ( !fits )
         errno = 122; /* ERROR_INSUFFICIENT_BUFFER */
-        return 0;
-    }
-    return 1;
+    return fits;
 }
 
 /* drivers.txt: name, environment, provider, version a.b.c.d, date yyyy-mm-dd, INF path, hardware ID */
@@ -191,7 +189,11 @@ int GetPrinterW(HANDLE *h, uint32_t level, uint8_t *buf, uint32_t cb, uint32_t *
     PRINTER_INFO_2 r = { 0 };
     char **f;
     load(&printers, "printers.txt");
-    f = find(&printers, h->name);
+    if ( !(f = find(&printers, h->name)) )
+    {
+        errno = 1801; /* ERROR_INVALID_PRINTER_NAME */
+        return 0;
+    }
     r.pPrinterName = str(&o, f[0]);
     r.pPortName = str(&o, f[1]);
     r.pDriverName = str(&o, f[2]);
