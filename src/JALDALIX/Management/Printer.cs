@@ -169,7 +169,9 @@ namespace JALDALIX.Management
                 info = GetPrinter(phPrinter);
                 if ( info != null )
                 {
-                    // Only the port changes; every other level 2 field is written back as read.
+                    // Only the port changes; every other level 2 field is written back as read,
+                    // save the device mode and security descriptor, which GetPrinter leaves null
+                    // so that the spooler keeps its own.
                     info.pPortName = Port;
                     if ( SetPrinter(phPrinter, info) )
                     {
@@ -225,6 +227,7 @@ namespace JALDALIX.Management
 
             uint jobId = Interop.StartDocPrinter(hPrinter, 1, pdoc_info);
 
+            Marshal.DestroyStructure(pdoc_info, typeof(DOC_INFO_1));
             Marshal.FreeHGlobal(pdoc_info);
             return jobId;
         }
@@ -240,6 +243,7 @@ namespace JALDALIX.Management
 
             bool bState = Interop.OpenPrinter(pPrinterName, out phPrinter, pDefault);
             
+            Marshal.DestroyStructure(pDefault, typeof(PRINTER_DEFAULTS));
             Marshal.FreeHGlobal(pDefault);
             return bState;
         }
@@ -251,13 +255,15 @@ namespace JALDALIX.Management
 
             bool bState = Interop.SetPrinter(hPrinter, 2, pPrinterInfo, PrinterControl.NONE);
 
+            Marshal.DestroyStructure(pPrinterInfo, typeof(PRINTER_INFO_2));
             Marshal.FreeHGlobal(pPrinterInfo);
             return bState;
         }
 
         /// <summary>
         /// Returns null when the second GetPrinter call fails; the buffer is freed on both paths,
-        /// after the struct has been filled.
+        /// after the struct has been filled. The device mode and security descriptor point into
+        /// that buffer, so they are returned null, which SetPrinter takes as unchanged.
         /// </summary>
         private static PRINTER_INFO_2 GetPrinter(IntPtr hPrinter)
         {
@@ -269,6 +275,8 @@ namespace JALDALIX.Management
             if ( Interop.GetPrinter(hPrinter, 2, GetPrinter_needed_bytes, needed, ref needed) )
             {
                 Marshal.PtrToStructure(GetPrinter_needed_bytes, _PrinterInfo_2);
+                _PrinterInfo_2.pDevMode = IntPtr.Zero;
+                _PrinterInfo_2.pSecurityDescriptor = IntPtr.Zero;
                 Marshal.FreeHGlobal(GetPrinter_needed_bytes);
                 return _PrinterInfo_2;
             }
