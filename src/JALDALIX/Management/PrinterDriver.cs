@@ -53,9 +53,9 @@ namespace JALDALIX.Management
         {
             Name = info.pName;
             Provider = info.pszProvider;
-            ulong sym = 0xffff;
+            ulong mask = 0xffff;
             ulong driver_version = info.dwlDriverVersion;
-            Version = string.Format("{0}.{1}.{2}.{3}", (ushort)((driver_version >> 48) & sym), (ushort)((driver_version >> 32) & sym), (ushort)((driver_version >> 16) & sym), (ushort)(driver_version & sym));
+            Version = string.Format("{0}.{1}.{2}.{3}", (driver_version >> 48) & mask, (driver_version >> 32) & mask, (driver_version >> 16) & mask, driver_version & mask);
             // The FILETIME halves are joined into one 64-bit tick count before conversion to local
             // time.
             long ft = ((long)info.ftDriverDate.DateTimeHigh << 32) + info.ftDriverDate.DateTimeLow;
