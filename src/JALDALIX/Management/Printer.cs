@@ -162,23 +162,23 @@ namespace JALDALIX.Management
         public static bool SetPrinterPort(string PrinterName, string Port)
         {
             bool result = false;
-            IntPtr phPrinter = IntPtr.Zero;
-            if ( OpenPrinter(PrinterName, out phPrinter, new PRINTER_DEFAULTS() { DesiredAccess = PRINTER_DEFAULTS_FLAG.PRINTER_ACCESS_USE | PRINTER_DEFAULTS_FLAG.PRINTER_ACCESS_ADMINISTER, pDatatype = null, pDevMode = IntPtr.Zero }) )
+            IntPtr hPrinter = IntPtr.Zero;
+            if ( OpenPrinter(PrinterName, out hPrinter, new PRINTER_DEFAULTS() { DesiredAccess = PRINTER_DEFAULTS_FLAG.PRINTER_ACCESS_USE | PRINTER_DEFAULTS_FLAG.PRINTER_ACCESS_ADMINISTER, pDatatype = null, pDevMode = IntPtr.Zero }) )
             {
                 PRINTER_INFO_2 info;
-                info = GetPrinter(phPrinter);
+                info = GetPrinter(hPrinter);
                 if ( info != null )
                 {
                     // Only the port changes; every other level 2 field is written back as read,
                     // save the device mode and security descriptor, which GetPrinter leaves null
                     // so that the spooler keeps its own.
                     info.pPortName = Port;
-                    if ( SetPrinter(phPrinter, info) )
+                    if ( SetPrinter(hPrinter, info) )
                     {
                         result = true;
                     }
                 }
-                Interop.ClosePrinter(phPrinter);
+                Interop.ClosePrinter(hPrinter);
             }
             return result;
         }
@@ -189,12 +189,12 @@ namespace JALDALIX.Management
         /// </summary>
         public static void WriteToPrinter(string printer, byte[] data)
         {
-            IntPtr pBuf = IntPtr.Zero;
+            IntPtr hPrinter = IntPtr.Zero;
 
-            Interop.OpenPrinter(printer, out pBuf, IntPtr.Zero);
+            Interop.OpenPrinter(printer, out hPrinter, IntPtr.Zero);
 
             // A failed open leaves the handle zero, and then no job is started.
-            if ( pBuf != IntPtr.Zero)
+            if ( hPrinter != IntPtr.Zero)
             {
                 DOC_INFO_1 MyDocInfo = new DOC_INFO_1
                 {
@@ -203,11 +203,11 @@ namespace JALDALIX.Management
                     pDataType = "RAW"
                 };
 
-                if ( StartDocPrinter(pBuf, MyDocInfo) != 0 )
+                if ( StartDocPrinter(hPrinter, MyDocInfo) != 0 )
                 {
                     // The written byte count is not checked, so a partial write is not reported.
-                    Interop.WritePrinter(pBuf, data, (uint)data.Length, out uint written);
-                    Interop.EndDocPrinter(pBuf);
+                    Interop.WritePrinter(hPrinter, data, (uint)data.Length, out uint written);
+                    Interop.EndDocPrinter(hPrinter);
                 }
                 else
                 {
@@ -215,7 +215,7 @@ namespace JALDALIX.Management
                     Console.WriteLine(string.Format("System Error Code: {0}({0:X})", errorCode));
                 }
             }
-            Interop.ClosePrinter(pBuf);
+            Interop.ClosePrinter(hPrinter);
         }
 
         private static uint StartDocPrinter(IntPtr hPrinter, DOC_INFO_1 doc_info)
