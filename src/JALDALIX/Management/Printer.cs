@@ -139,10 +139,10 @@ namespace JALDALIX.Management
             // Same two-call pattern: sizing first, then filling the buffer with level 2 port
             // records.
             Interop.EnumPorts("", 2, IntPtr.Zero, 0, ref needed, ref returned);
-            IntPtr EnumPorts_needed_bytes = Marshal.AllocHGlobal((int)needed);
-            if ( Interop.EnumPorts("", 2, EnumPorts_needed_bytes, needed, ref needed, ref returned) )
+            IntPtr needed_bytes = Marshal.AllocHGlobal((int)needed);
+            if ( Interop.EnumPorts("", 2, needed_bytes, needed, ref needed, ref returned) )
             {
-                IntPtr offset = EnumPorts_needed_bytes;
+                IntPtr offset = needed_bytes;
                 for ( int i = 0 ; i < returned ; ++i )
                 {
                     PORT_INFO_2 info = (PORT_INFO_2)Marshal.PtrToStructure(offset, typeof(PORT_INFO_2));
@@ -151,7 +151,7 @@ namespace JALDALIX.Management
                     offset += Marshal.SizeOf(typeof(PORT_INFO_2));
                 }
             }
-            Marshal.FreeHGlobal(EnumPorts_needed_bytes);
+            Marshal.FreeHGlobal(needed_bytes);
             return result;
         }
 
@@ -196,14 +196,14 @@ namespace JALDALIX.Management
             // A failed open leaves the handle zero, and then no job is started.
             if ( hPrinter != IntPtr.Zero)
             {
-                DOC_INFO_1 MyDocInfo = new DOC_INFO_1
+                DOC_INFO_1 doc_info = new DOC_INFO_1
                 {
                     pDocName = "JALDALIX Product Tools File",
                     pOutputFile = null,
                     pDataType = "RAW"
                 };
 
-                if ( StartDocPrinter(hPrinter, MyDocInfo) != 0 )
+                if ( StartDocPrinter(hPrinter, doc_info) != 0 )
                 {
                     // The written byte count is not checked, so a partial write is not reported.
                     Interop.WritePrinter(hPrinter, data, (uint)data.Length, out uint written);
@@ -268,21 +268,21 @@ namespace JALDALIX.Management
         private static PRINTER_INFO_2 GetPrinter(IntPtr hPrinter)
         {
             uint needed = 0;
-            PRINTER_INFO_2 _PrinterInfo_2 = new PRINTER_INFO_2();
+            PRINTER_INFO_2 info = new PRINTER_INFO_2();
 
             Interop.GetPrinter(hPrinter, 2, IntPtr.Zero, 0, ref needed);
-            IntPtr GetPrinter_needed_bytes = Marshal.AllocHGlobal((int)needed);
-            if ( Interop.GetPrinter(hPrinter, 2, GetPrinter_needed_bytes, needed, ref needed) )
+            IntPtr needed_bytes = Marshal.AllocHGlobal((int)needed);
+            if ( Interop.GetPrinter(hPrinter, 2, needed_bytes, needed, ref needed) )
             {
-                Marshal.PtrToStructure(GetPrinter_needed_bytes, _PrinterInfo_2);
-                _PrinterInfo_2.pDevMode = IntPtr.Zero;
-                _PrinterInfo_2.pSecurityDescriptor = IntPtr.Zero;
-                Marshal.FreeHGlobal(GetPrinter_needed_bytes);
-                return _PrinterInfo_2;
+                Marshal.PtrToStructure(needed_bytes, info);
+                info.pDevMode = IntPtr.Zero;
+                info.pSecurityDescriptor = IntPtr.Zero;
+                Marshal.FreeHGlobal(needed_bytes);
+                return info;
             }
             else
             {
-                Marshal.FreeHGlobal(GetPrinter_needed_bytes);
+                Marshal.FreeHGlobal(needed_bytes);
             }
             return null;
         }
